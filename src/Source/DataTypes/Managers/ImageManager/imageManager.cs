@@ -300,7 +300,8 @@ namespace ImageManager
       if (index < 0) return;
       if (index > (numberOfImages - 1)) return;
 
-      Array.Clear(images, index, 1);
+      Array.Copy(images, index + 1, images, index, numberOfImages - index - 1);
+      Array.Clear(images, --imageIndex, 1);
       numberOfImages--;
     }
 
