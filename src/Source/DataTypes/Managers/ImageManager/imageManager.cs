@@ -470,7 +470,7 @@ namespace ImageManager
       Image imgD = new Bitmap(fname);
       System.Drawing.Imaging.PropertyItem[] pItems;
       pItems = imgD.PropertyItems;
-      System.Drawing.Imaging.PropertyItem pBase = pItems[0];
+      System.Drawing.Imaging.PropertyItem pBase = pItems.Length > 0 ? pItems[0] : (System.Drawing.Imaging.PropertyItem)FormatterServices.GetUninitializedObject(typeof(System.Drawing.Imaging.PropertyItem));
       //properities of TIF
       SetPropertyItemString(ref img, pBase, CommonTypesParms.ImagePropId.ImageDescription, "DrasazoXT LCM");
       SetPropertyItemString(ref img, pBase, CommonTypesParms.ImagePropId.ImageMaker, "Sample Instruments Corporation");
