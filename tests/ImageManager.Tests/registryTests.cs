@@ -33,6 +33,16 @@ namespace ImageManager.Tests
     }
 
     [Fact]
+    public void MoreThanTwoHundredEntriesAreKept()
+    {
+      imageManager manager = new imageManager();
+      for (int i = 0; i < 201; i++)
+        manager.CreateImageEntry(imageTypes.SpecimenBefore, i, containerType.Slide, "a.tif", 1, 1);
+      Assert.Equal(201, manager.GetNumberOfImageEntries());
+      AssertEntry(manager, 200, containerType.Slide, imageTypes.SpecimenBefore, "a.tif", 1, 1);
+    }
+
+    [Fact]
     public void DeleteRemovesOnlyThatEntry()
     {
       imageManager manager = new imageManager();

@@ -270,6 +270,7 @@ namespace ImageManager
       item.Width = width;
       item.Height = height;
 
+      if (imageIndex == images.Length) Array.Resize(ref images, images.Length * 2);
       images[imageIndex] = new imageItem();
       images.SetValue(item, imageIndex++);
       numberOfImages++;
@@ -346,7 +347,7 @@ namespace ImageManager
         }
       }
 
-      FileStream file = new FileStream(filename, FileMode.Open);
+      FileStream file = new FileStream(filename, FileMode.Open, FileAccess.Read);
       try
       {
         BinaryFormatter formatter = new BinaryFormatter();
