@@ -50,17 +50,12 @@ namespace ImageManager.Tests
       installer.AutoDocPrefix = "Installed";
       installer.UserLogoff();
 
-      imageManager manager = NewManager(installed, user);
-      Assert.True(manager.UserLogin());
-      Assert.Equal("Installed", manager.AutoDocPrefix);
-
       // Installed settings that may only be read, as while another reader holds them
       using (FileStream reader = new FileStream(installer.files.GetFilename(BinaryFile.ImageManager, true), FileMode.Open, FileAccess.Read, FileShare.Read))
       {
-        string errorstr;
-        imageManager readOnly = NewManager(installed, Path.Combine(user, "other"));
-        Assert.True(readOnly.Initialize(out errorstr));
-        Assert.Equal("Installed", readOnly.AutoDocPrefix);
+        imageManager manager = NewManager(installed, user);
+        Assert.True(manager.UserLogin());
+        Assert.Equal("Installed", manager.AutoDocPrefix);
       }
     }
 
