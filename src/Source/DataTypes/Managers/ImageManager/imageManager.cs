@@ -271,8 +271,7 @@ namespace ImageManager
       item.Height = height;
 
       if (imageIndex == images.Length) Array.Resize(ref images, images.Length * 2);
-      images[imageIndex] = new imageItem();
-      images.SetValue(item, imageIndex++);
+      images[imageIndex++] = item;
       numberOfImages++;
     }
 
