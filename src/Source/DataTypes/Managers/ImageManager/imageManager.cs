@@ -451,15 +451,11 @@ namespace ImageManager
 
     public void GetImageCodecInfoAndEncoderParameters(out ImageCodecInfo imageCodecInfo, out EncoderParameters encoderParameters)
     {
-      ImageCodecInfo info = GetEncoderInfo("image/tiff");
-      System.Drawing.Imaging.Encoder _encoder = System.Drawing.Imaging.Encoder.Compression;
-      EncoderParameter _encoderParameter;
-      EncoderParameters _encoderParameters = new EncoderParameters(1);
-      _encoderParameter = new EncoderParameter(_encoder, (long)(EncoderValue.CompressionLZW));
-      _encoderParameters.Param[0] = _encoderParameter;
-
-      imageCodecInfo = info;
-      encoderParameters = _encoderParameters;
+      imageCodecInfo = GetEncoderInfo("image/tiff");
+      System.Drawing.Imaging.Encoder encoder = System.Drawing.Imaging.Encoder.Compression;
+      EncoderParameter encoderParameter = new EncoderParameter(encoder, (long)EncoderValue.CompressionLZW);
+      encoderParameters = new EncoderParameters(1);
+      encoderParameters.Param[0] = encoderParameter;
     }
     public void AddPropertyItems(ref Image img, CommonTypesParms.ImagePropValues imgVal)
     {
